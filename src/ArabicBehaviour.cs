@@ -46,6 +46,12 @@ public class ArabicBehaviour : MonoBehaviour
             catch (System.Exception e) { Plugin.Logger.LogWarning($"Font setup error: {e.Message}"); }
         }
 
+        if (!Plugin.DebugNoPopupWords.Value)
+        {
+            try { TextureSwapper.Tick(); }
+            catch (System.Exception e) { Plugin.Logger.LogWarning($"Popup words error: {e.Message}"); }
+        }
+
         if (Plugin.ReplaceMode)
         {
             Translate();

@@ -23,7 +23,7 @@ namespace MegabonkArabic
     internal sealed class UpdateChecker
     {
         private const int MegabonkGameId = 7674;
-        private const string Api = "https://api.nexusmods.com/v2/graphql";
+        private static readonly string Api = Environment.GetEnvironmentVariable("NEXUS_API_URL") ?? "https://api.nexusmods.com/v2/graphql";
 
         private readonly string _modName;
         private readonly int _modId;
@@ -114,12 +114,13 @@ namespace MegabonkArabic
                 // Cuts at the first '-', '+' or space, so "1.2.0-beta" compares as "1.2.0". A cut
                 // at index 0 is ignored, and that string then fails to parse.
                 if (cut > 0) v = v.Substring(0, cut);
-                return System.Version.TryParse(v, out var ver) ? ver : null;
+                // System.Version ranks a missing part below zero, so missing parts are made 0:
+                // "1.2.0.0" and "1.2" are then the same release as "1.2.0".
+                return System.Version.TryParse(v, out var ver)
+                    ? new System.Version(ver.Major, ver.Minor, Math.Max(ver.Build, 0), Math.Max(ver.Revision, 0)) : null;
             }
             var a = Parse(latest);
             var b = Parse(current);
-            // System.Version treats a missing part as lower than zero, so "1.1.0" counts as newer
-            // than "1.1" and shows a banner.
             return a != null && b != null && a > b;
         }
 
