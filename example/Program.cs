@@ -84,5 +84,6 @@ foreach (var l in labels)
 string Names(Il2CppSystem.Collections.Generic.List<TMP_FontAsset> list) => string.Join(", ", Enumerable.Range(0, list.Count).Select(i => list[i].name));
 Console.WriteLine($"Font {gameFont.name} fallbacks: {Names(gameFont.fallbackFontAssetTable!)}");
 Console.WriteLine($"Global fallbacks: {Names(TMP_Settings.fallbackFontAssets)}");
-Console.WriteLine($"Material {popupWords.name} textures: " + string.Join(", ", Enumerable.Range(0, popupWords.GetTexturePropertyNames().Count)
-    .Select(i => popupWords.GetTexturePropertyNames()[i]).Select(p => $"{p} = {popupWords.GetTexture(p)!.name}")));
+var properties = popupWords.GetTexturePropertyNames();
+Console.WriteLine($"Material {popupWords.name} textures: " + string.Join(", ", Enumerable.Range(0, properties.Count)
+    .Select(i => $"{properties[i]} = {popupWords.GetTexture(properties[i])!.name}")));

@@ -83,24 +83,20 @@ namespace UnityEngine
         public TextureWrapMode wrapMode { get; set; }
     }
 
+    /// <summary>Keeps its size only: nothing is drawn, so pixels are not stored.</summary>
     public class Texture2D : Texture
     {
-        private Color[] _pixels;
-
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             this.width = width;
             this.height = height;
-            _pixels = new Color[width * height];
         }
 
-        public void SetPixel(int x, int y, Color color) => _pixels[y * width + x] = color;
+        public void SetPixel(int x, int y, Color color) { }
 
         public void Apply() { }
-
-        internal void Resize(int w, int h) { width = w; height = h; _pixels = new Color[w * h]; }
     }
 
     public static class ImageConversion
@@ -113,7 +109,8 @@ namespace UnityEngine
             var bytes = data.Items;
             if (bytes.Length < 24 || !bytes.Take(8).SequenceEqual(PngSignature)) return false;
             int BigEndian(int at) => bytes[at] << 24 | bytes[at + 1] << 16 | bytes[at + 2] << 8 | bytes[at + 3];
-            tex.Resize(BigEndian(16), BigEndian(20));
+            tex.width = BigEndian(16);
+            tex.height = BigEndian(20);
             return true;
         }
     }
