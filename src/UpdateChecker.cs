@@ -1,13 +1,6 @@
-using BepInEx;
-using BepInEx.Unity.IL2CPP;
-using HarmonyLib;
 using System;
-using System.Linq;
-using System.Reflection;
 using System.Text;
 using UnityEngine;
-using Object = UnityEngine.Object;
-using Transform = UnityEngine.Transform;
 
 namespace MegabonkArabic
 {

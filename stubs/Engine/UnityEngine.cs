@@ -124,9 +124,6 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) => _textures[name] = value;
     }
 
-    /// <summary>Empty: the update notice only names it in an alias.</summary>
-    public class Transform : Object { }
-
     public struct Color
     {
         public float r, g, b, a;
